@@ -2,8 +2,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Microsoft.VisualBasic;
 
-using NAudio;
-using NAudio.Wave;
 using NAudio.CoreAudioApi;
 
 using Gma.UserActivityMonitor;
