@@ -131,15 +131,14 @@ namespace gamersDesktop
             {
                 //Set the default screen as to the second, if it exists
                 var screenToSelect = Screen.AllScreens.Length > 1 ? Screen.AllScreens[1] : Screen.AllScreens[0];
-                Properties.Settings.Default.MoniorCount = 1;
+                Properties.Settings.Default.MoniorCount = Screen.AllScreens.Length > 1 ? 2 : 1;
                 Properties.Settings.Default.MonitorSize = screenToSelect.Bounds.Size;
             }
 
             for (int i = 0; i < Screen.AllScreens.Length; i++)
             {
-                // MoniorCount is 1-based here, so a stored value of 1 places the form on
-                // AllScreens[0], not the screen picked above. A value beyond the screen count
-                // leaves the form where it was.
+                // MoniorCount is 1-based, so a stored value of 1 places the form on
+                // AllScreens[0]. A value beyond the screen count leaves the form where it was.
                 if (i + 1 == Properties.Settings.Default.MoniorCount)
                 {
                     Location = new Point(Screen.AllScreens[i].Bounds.Left, Screen.AllScreens[i].Bounds.Top);
@@ -299,7 +298,8 @@ namespace gamersDesktop
             {
                 // On rebuild only the pin tiles are removed; the settings button is built once and
                 // stays.
-                foreach (Panel toRemove in Controls.OfType<Panel>().Where(p => p.Name == "PinnedPanel"))
+                // The matches are copied first, because Dispose removes each one from Controls.
+                foreach (Panel toRemove in Controls.OfType<Panel>().Where(p => p.Name == "PinnedPanel").ToArray())
                     toRemove.Dispose();
             }
 
@@ -635,24 +635,20 @@ namespace gamersDesktop
         }
 
         /// <summary>
-        /// Days 11 to 13 are matched before the default, so they read "11st", "12nd" and "13rd"
-        /// instead of using "th".
+        /// Days 11 to 13 fall through to the default and read "11th", "12th" and "13th".
         /// </summary>
         string easyDay()
         {
             switch (DateTime.Now.Day)
             {
                 case 1:
-                case 11:
                 case 21:
                 case 31:
                     return DateTime.Now.Day + "st";
                 case 2:
-                case 12:
                 case 22:
                     return DateTime.Now.Day + "nd";
                 case 3:
-                case 13:
                 case 23:
                     return DateTime.Now.Day + "rd";
                 default:

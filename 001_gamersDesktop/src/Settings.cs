@@ -442,10 +442,10 @@ namespace gamersDesktop
                         string rm = null;
                         for (int i = 0; i < pinned.Count; i++)
                         {
-                            // Matching is by substring of the item's displayed name, and the last
+                            // Matching is by the item's whole "name|path" line, and the last
                             // matching line wins. If nothing matches, rm stays null and Remove
                             // removes nothing.
-                            if (pinned[i].Contains(item.Text))
+                            if (pinned[i] == item.Text + "|" + item.SubItems[1].Text)
                                 rm = pinned[i];
                         }
 
@@ -749,8 +749,8 @@ namespace gamersDesktop
                     pinnedPanel.Controls.Add(pinSP);
                     // Icons fill a column from top to bottom in steps of 60 pixels (50 high plus a
                     // 10 gap) and then start a new column 60 pixels to the right. The test uses
-                    // the height of Screen.AllScreens[1], less 100 pixels.
-                    if (ly + pinnedPanel.Height * 2 >= Screen.AllScreens[1].Bounds.Height - 100)
+                    // the height of the last listed screen, less 100 pixels, as Home does.
+                    if (ly + pinnedPanel.Height * 2 >= Screen.AllScreens[Screen.AllScreens.Length - 1].Bounds.Height - 100)
                     {
                         ly = 10;
                         dx += pinnedPanel.Width + 10;
@@ -785,9 +785,9 @@ namespace gamersDesktop
                 }
             }
 
-            // This query is lazy and runs over home.Controls while the loop body disposes panels,
-            // so panels can drop out of the collection during the enumeration.
-            var pinnedPanels = home.Controls.OfType<Panel>().Where(p => p.Name == "PinnedPanel");
+            // The matches are copied with ToArray, because the loop body disposes panels and
+            // Dispose removes them from home.Controls.
+            var pinnedPanels = home.Controls.OfType<Panel>().Where(p => p.Name == "PinnedPanel").ToArray();
 
             foreach (Panel p in pinnedPanels)
             {
