@@ -39,7 +39,7 @@ namespace gamersDesktop
 
         private int currentSecond = -1;
 
-        private bool iTunesOpen;
+        private bool iTunesOpen { get { return itunes.iTunesOpen; } }
 
         private List<FileInfo> programs = new List<FileInfo>();
 

@@ -18,7 +18,8 @@ namespace gamersDesktop
     public static class itunes
     {
         /// <summary>
-        /// Stays null until set from outside; the playback commands do nothing while it is null.
+        /// Created when the tick finds the player running and let go when it is gone; the
+        /// playback commands do nothing while it is null.
         /// </summary>
         public static iTunesLib.iTunesAppClass itu = null;
         public static Form mainForm = null;
@@ -340,9 +341,11 @@ namespace gamersDesktop
                 // The process scan runs here, off the UI thread; only the control updates are
                 // marshalled through Invoke.
                 iTunesOpen = checkiTunes();
+                itu = iTunesOpen ? (itu ?? new iTunesLib.iTunesAppClass()) : null;
 
                 Application.OpenForms["Home"].Invoke(new MethodInvoker(delegate
                 {
+                    musicPanel.Visible = appSetting.ShowMusic;
                     iTunesControl();
                 }));
             }
@@ -432,9 +435,10 @@ namespace gamersDesktop
 
                     double width = musicPanel.Controls["musicProgressBack"].Width * (percentage / 100);
 
-                    // Subtracts the 1 px left inset so the bar stays inside its background. At 50%
-                    // of 320 px the width is 159.
-                    musicPanel.Controls["musicProgress"].Size = new Size((int)width - musicPanel.Controls["musicProgress"].Location.X, musicPanel.Controls["musicProgress"].Height);
+                    // Subtracts the 1 px left inset so the bar stays inside its background, and no
+                    // less than 0 at the start of a track. At 50% of 320 px the width is 159. The
+                    // bar lies inside musicProgressBack, so it is reached through its own field.
+                    musicProgress.Size = new Size(Math.Max(0, (int)width - musicProgress.Location.X), musicProgress.Height);
                 }
 
                 catch
