@@ -17,12 +17,20 @@ namespace gamersDesktop.Tests
     /// </summary>
     static class Desktop
     {
-        public static readonly string Root = Path.Combine(Path.GetTempPath(), "gamersDesktop.Tests." + Guid.NewGuid().ToString("N"));
+        // A domain that a test starts for a run of its own shares the first domain's folder.
+        public static readonly string Root = AppDomain.CurrentDomain.GetData("Root") as string ??
+            Path.Combine(Path.GetTempPath(), "gamersDesktop.Tests." + Guid.NewGuid().ToString("N"));
         public static readonly string PinFile = Path.Combine(Root, ".config", "gamersDesktop", "pinList.lst");
         public static readonly string VolumeFile = Path.Combine(Root, "volume.txt");
         public static readonly string PlaylistFile = Path.Combine(Root, "playlist.txt");
         public static readonly string StartPin = Path.Combine(Root, "Start.txt");
-        public static string[] StartTiles;
+        static string[] startTiles;
+
+        /// <summary>The tiles that Home showed once it had loaded.</summary>
+        public static string[] StartTiles
+        {
+            get { return HomeForm == null ? null : startTiles; }
+        }
         static readonly KeyLines keys = new KeyLines();
         static readonly Lazy<Home> home = new Lazy<Home>(Start);
 
@@ -57,7 +65,7 @@ namespace gamersDesktop.Tests
             // Load ends by showing the volume, and only then are the tiles and panels complete.
             for (int i = 0; i < 3000 && Field<Label>(form, "soundStats")?.Text != "35%"; i++)
                 Thread.Sleep(10);
-            StartTiles = (string[])form.Invoke(new Func<string[]>(() => Tiles(form)));
+            startTiles = (string[])form.Invoke(new Func<string[]>(() => Tiles(form)));
             return form;
         }
 

@@ -173,6 +173,74 @@ namespace gamersDesktop.Tests
             Assert.True(File.Exists(marker), "the shortcut's target was not launched");
         }
 
+        [Fact]
+        public void MusicBarShowsTheRunningPlayersTrackOrTheIdleIcon()
+        {
+            Panel bar = Ui(() => (Panel)HomeForm.Controls["musicPanel"]);
+            WaitFor(() => bar.Visible && bar.Controls["idleIcon"] != null && bar.Controls["idleIcon"].Visible && !bar.Controls["songName"].Visible, "the idle icon");
+
+            using (Process player = StartPlayer())
+            {
+                try
+                {
+                    WaitFor(() => bar.Controls["songName"].Visible && bar.Controls["songName"].Text == "First Song", "the first track");
+                    Ui(() =>
+                    {
+                        Assert.False(bar.Controls["idleIcon"].Visible);
+                        Assert.Equal("The Band - The Album", bar.Controls["songArtist"].Text);
+                        Assert.Equal("03:20", bar.Controls["songDuration"].Text);
+                    });
+                    WaitFor(() => bar.Controls["songTime"].Text == "00:02" && bar.Controls["musicProgressBack"].Controls["musicProgress"].Width == 2, "the time and progress to advance");
+
+                    appSetting.ShowMusic = false;
+                    try
+                    {
+                        WaitFor(() => !bar.Visible, "the music bar to hide");
+                    }
+                    finally
+                    {
+                        appSetting.ShowMusic = true;
+                    }
+                }
+                finally
+                {
+                    player.Kill();
+                }
+            }
+            WaitFor(() => bar.Visible && bar.Controls["idleIcon"].Visible && !bar.Controls["songName"].Visible, "the idle icon again");
+        }
+
+        [Fact]
+        public void MediaKeysReachTheRunningPlayer()
+        {
+            Panel bar = Ui(() => (Panel)HomeForm.Controls["musicPanel"]);
+            using (Process player = StartPlayer())
+            {
+                try
+                {
+                    WaitFor(() => bar.Controls["songName"].Visible && bar.Controls["songName"].Text == "First Song", "the first track");
+                    Key("MediaNextTrack");
+                    WaitFor(() => bar.Controls["songName"].Text == "Second Song", "the next track");
+                }
+                finally
+                {
+                    player.Kill();
+                }
+            }
+        }
+
+        /// <summary>A process named iTunes, as the music bar looks for the player.</summary>
+        static Process StartPlayer()
+        {
+            string player = Path.Combine(Root, "iTunes");
+            if (!File.Exists(player))
+            {
+                File.Copy("/bin/sleep", player);
+                Process.Start("chmod", "+x \"" + player + "\"").WaitForExit();
+            }
+            return Process.Start(player, "600");
+        }
+
         static void Drop(string file)
         {
             var data = new DataObject(DataFormats.FileDrop, new[] { file });
