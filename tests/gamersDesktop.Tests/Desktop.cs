@@ -105,6 +105,21 @@ namespace gamersDesktop.Tests
             return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
         }
 
+        /// <summary>Turns a view setting off until Home hides the view, then on until it shows it.</summary>
+        public static void HiddenWhileOff(Action<bool> setting, Func<bool> visible, string view)
+        {
+            setting(false);
+            try
+            {
+                WaitFor(() => !visible(), view + " to hide");
+            }
+            finally
+            {
+                setting(true);
+            }
+            WaitFor(visible, view + " to show");
+        }
+
         /// <summary>A line on the program's standard input, as the keyboard stand-in reads it.</summary>
         public static void Key(string line)
         {

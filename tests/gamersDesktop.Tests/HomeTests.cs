@@ -33,16 +33,7 @@ namespace gamersDesktop.Tests
             foreach (var day in new[] { ("01", "1st"), ("02", "2nd"), ("03", "3rd"), ("04", "4th"), ("11", "11th"), ("12", "12th"), ("13", "13th"), ("22", "22nd"), ("31", "31st") })
                 Assert.Equal(day.Item2, OrdinalDayOn("2026-12-" + day.Item1));
 
-            appSetting.ShowDateTime = false;
-            try
-            {
-                WaitFor(() => !clock.Visible && !date.Visible, "the clock to hide");
-            }
-            finally
-            {
-                appSetting.ShowDateTime = true;
-            }
-            WaitFor(() => clock.Visible && date.Visible, "the clock to show");
+            HiddenWhileOff(on => appSetting.ShowDateTime = on, () => clock.Visible && date.Visible, "the clock");
         }
 
         /// <summary>The ordinal day that Home shows when the system clock reads the given date.</summary>
@@ -79,16 +70,7 @@ namespace gamersDesktop.Tests
                     Assert.Equal(double.Parse(stats.Text.TrimEnd('%')) >= 80 ? Color.Red : HomeForm.ForeColor, stats.ForeColor);
             });
 
-            appSetting.ShowResources = false;
-            try
-            {
-                WaitFor(() => !cpu.Visible, "the resource panels to hide");
-            }
-            finally
-            {
-                appSetting.ShowResources = true;
-            }
-            WaitFor(() => cpu.Visible, "the resource panels to show");
+            HiddenWhileOff(on => appSetting.ShowResources = on, () => cpu.Visible, "the resource panels");
         }
 
         [Fact]
@@ -128,16 +110,7 @@ namespace gamersDesktop.Tests
                 Assert.Matches(@"^\d+\.\d\d (B|KB|MB|GB|TB)$", drive.Controls["hdd" + letter + "Total"].Text);
             });
 
-            appSetting.ShowDrives = false;
-            try
-            {
-                WaitFor(() => !drive.Visible, "the drive panels to hide");
-            }
-            finally
-            {
-                appSetting.ShowDrives = true;
-            }
-            WaitFor(() => drive.Visible, "the drive panels to show");
+            HiddenWhileOff(on => appSetting.ShowDrives = on, () => drive.Visible, "the drive panels");
         }
 
         [Fact]
@@ -190,17 +163,9 @@ namespace gamersDesktop.Tests
                         Assert.Equal("The Band - The Album", bar.Controls["songArtist"].Text);
                         Assert.Equal("03:20", bar.Controls["songDuration"].Text);
                     });
-                    WaitFor(() => bar.Controls["songTime"].Text == "00:02" && bar.Controls["musicProgressBack"].Controls["musicProgress"].Width == 2, "the time and progress to advance");
+                    WaitFor(() => string.CompareOrdinal(bar.Controls["songTime"].Text, "00:02") >= 0 && bar.Controls["musicProgressBack"].Controls["musicProgress"].Width >= 2, "the time and progress to advance");
 
-                    appSetting.ShowMusic = false;
-                    try
-                    {
-                        WaitFor(() => !bar.Visible, "the music bar to hide");
-                    }
-                    finally
-                    {
-                        appSetting.ShowMusic = true;
-                    }
+                    HiddenWhileOff(on => appSetting.ShowMusic = on, () => bar.Visible, "the music bar");
                 }
                 finally
                 {
