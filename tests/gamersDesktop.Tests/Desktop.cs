@@ -92,11 +92,16 @@ namespace gamersDesktop.Tests
             Assert.Fail("timed out waiting for " + what);
         }
 
+        /// <summary>The pinned tiles on the form.</summary>
+        public static Panel[] TilePanels(Form form)
+        {
+            return form.Controls.OfType<Panel>().Where(p => p.Name == "PinnedPanel").ToArray();
+        }
+
         /// <summary>The "name|path" lines of the pinned tiles on the form, top to bottom.</summary>
         public static string[] Tiles(Form form)
         {
-            return form.Controls.OfType<Panel>().Where(p => p.Name == "PinnedPanel")
-                .OrderBy(p => p.Left).ThenBy(p => p.Top).Select(p => p.Controls[0].Name).ToArray();
+            return TilePanels(form).OrderBy(p => p.Left).ThenBy(p => p.Top).Select(p => p.Controls[0].Name).ToArray();
         }
 
         /// <summary>A private field of the program's, as the code under test holds it.</summary>

@@ -140,7 +140,7 @@ namespace gamersDesktop.Tests
             Assert.Equal(pins, File.ReadAllLines(PinFile));
             Assert.Equal(pins, Ui(() => Tiles(HomeForm)));
 
-            Ui(() => Click(HomeForm.Controls.OfType<Panel>().Single(p => p.Name == "PinnedPanel" && p.Controls[0].Name == pins[1])));
+            Ui(() => Click(TilePanels(HomeForm).Single(p => p.Controls[0].Name == pins[1])));
             for (int i = 0; i < 100 && !File.Exists(marker); i++)
                 System.Threading.Thread.Sleep(100);
             Assert.True(File.Exists(marker), "the shortcut's target was not launched");

@@ -37,7 +37,7 @@ namespace gamersDesktop.Tests
                 Assert.False(appSetting.ShowPinned);
                 Ui(() =>
                 {
-                    Panel[] tiles = HomeForm.Controls.OfType<Panel>().Where(p => p.Name == "PinnedPanel").ToArray();
+                    Panel[] tiles = TilePanels(HomeForm);
                     Assert.NotEmpty(tiles);
                     Assert.All(tiles, tile => Assert.False(tile.Visible));
                 });
