@@ -368,8 +368,9 @@ namespace gamersDesktop
 
 
                 // Tiles fill a column downwards and start a new column 60 px to the right once
-                // another tile would come within 100 px of the bottom of the last listed screen.
-                if (startY + (borderPanel.Height * 2) >= Screen.AllScreens[Screen.AllScreens.Length - 1].Bounds.Height - 100)
+                // another tile would come within 100 px of the bottom of this form, which fills the
+                // chosen monitor.
+                if (startY + (borderPanel.Height * 2) >= Height - 100)
                 {
                     startY = 10;
                     startX += borderPanel.Width + 10;

@@ -74,7 +74,8 @@ namespace gamersDesktop
 
             container.Paint += new PaintEventHandler((sender, e) =>
             {
-                e.Graphics.DrawRectangle(new Pen(Color.FromArgb(255, 100, 100, 100)), e.ClipRectangle.Left, e.ClipRectangle.Top, e.ClipRectangle.Width - 1, e.ClipRectangle.Height - 1);
+                using (Pen pen = new Pen(Color.FromArgb(255, 100, 100, 100)))
+                    e.Graphics.DrawRectangle(pen, e.ClipRectangle.Left, e.ClipRectangle.Top, e.ClipRectangle.Width - 1, e.ClipRectangle.Height - 1);
                 base.OnPaint(e);
             });
            
@@ -394,7 +395,8 @@ namespace gamersDesktop
                             lstBox.Items.Remove(selected);
                             lstBox.Items.Insert(index - 1, selected);
                             
-                            lstBox.Items[index].Focused = true;
+                            lstBox.Items[index - 1].Focused = true;
+                            lstBox.Items[index - 1].Selected = true;
                             UpdateFile();
                         }
                     }
@@ -749,8 +751,8 @@ namespace gamersDesktop
                     pinnedPanel.Controls.Add(pinSP);
                     // Icons fill a column from top to bottom in steps of 60 pixels (50 high plus a
                     // 10 gap) and then start a new column 60 pixels to the right. The test uses
-                    // the height of the last listed screen, less 100 pixels, as Home does.
-                    if (ly + pinnedPanel.Height * 2 >= Screen.AllScreens[Screen.AllScreens.Length - 1].Bounds.Height - 100)
+                    // the height of Home, less 100 pixels, as Home does.
+                    if (ly + pinnedPanel.Height * 2 >= home.Height - 100)
                     {
                         ly = 10;
                         dx += pinnedPanel.Width + 10;
@@ -818,9 +820,8 @@ namespace gamersDesktop
                     rightmost = screen;
             }
 
-            // Only the width and height of the rightmost screen are used, not its X and Y, so the
-            // form is placed at the centre offset measured from the desktop origin.
-            Location = new System.Drawing.Point((rightmost.Bounds.Width / 2) - (Width / 2), (rightmost.Bounds.Height / 2) - (Height / 2));
+            // The form is centred on the rightmost screen.
+            Location = new System.Drawing.Point(rightmost.Bounds.Left + (rightmost.Bounds.Width / 2) - (Width / 2), rightmost.Bounds.Top + (rightmost.Bounds.Height / 2) - (Height / 2));
         }
 
         private void Settings_ResizeBegin(object sender, EventArgs e)
