@@ -11,6 +11,9 @@ namespace ToggleButton
             {
                 components.Dispose();
             }
+            // A glide that is still running stops with the control.
+            if (disposing)
+                animTimer.Dispose();
             base.Dispose(disposing);
         }
 

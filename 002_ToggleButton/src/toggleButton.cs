@@ -45,6 +45,14 @@ namespace ToggleButton
 
         protected override void InitLayout()
         {
+            // InitLayout runs again when the control moves to another parent; the parts and the
+            // timer handler are made only the first time.
+            if (button != null)
+            {
+                base.InitLayout();
+                return;
+            }
+
             Position = Position;
             animTimer.Elapsed += animTimer_Elapsed;
 
@@ -216,8 +224,8 @@ namespace ToggleButton
         {
             // Integer division runs first, then division by 100 and rounding. For an 80-pixel
             // track and AnimationLength 1, that is 80 / 1 = 80, then 0.8, which rounds to 1 pixel
-            // per tick.
-            int steps = (int)Math.Round(switchPanel.Width / animLength / 100d, 0, MidpointRounding.AwayFromZero);
+            // per tick. The step is at least 1 pixel, so the knob always arrives.
+            int steps = Math.Max(1, (int)Math.Round(switchPanel.Width / animLength / 100d, 0, MidpointRounding.AwayFromZero));
             try
             {
                 Form baseForm = Application.OpenForms[0];
@@ -225,6 +233,10 @@ namespace ToggleButton
                 // onto the UI thread of the first open form.
                 baseForm.Invoke(new MethodInvoker(delegate()
                 {
+                    // A tick that was queued before the glide ended has nothing left to move.
+                    if (!animTimer.Enabled)
+                        return;
+
                     // Position still holds the old state during the glide. Off means the knob
                     // travels left toward x = 5.
                     if (Position == OnOff.Off)
