@@ -26,8 +26,8 @@ namespace gamersDesktop
                       cpuName,
                       ramName,
                       ramStats,
-                      dateTime,
-                      timeDate,
+                      clockLabel,
+                      dateLabel,
                       soundName,
                       soundStats;
 
@@ -212,29 +212,28 @@ namespace gamersDesktop
 
         void buildDateTime()
         {
-            dateTime = new Label();
-            dateTime.AutoSize = false;
-            dateTime.Size = new Size(250, 50);
-            dateTime.Text = DateTime.Now.ToString("t");
-            dateTime.TextAlign = ContentAlignment.MiddleCenter;
+            clockLabel = new Label();
+            clockLabel.AutoSize = false;
+            clockLabel.Size = new Size(250, 50);
+            clockLabel.Text = DateTime.Now.ToString("t");
+            clockLabel.TextAlign = ContentAlignment.MiddleCenter;
             // The clock is centred horizontally and placed 100 px above the vertical centre.
-            // dateTime.Height / 2 * 2 equals the full height of 50, because 50 is even.
-            dateTime.Location = new Point(Width / 2 - dateTime.Width / 2, Height / 2 - dateTime.Height / 2 * 2 - 50);
-            dateTime.Font = new Font("Segoe UI", 30, FontStyle.Bold);
-            dateTime.BackColor = Color.Transparent;
-            Controls.Add(dateTime);
+            clockLabel.Location = new Point(Width / 2 - clockLabel.Width / 2, Height / 2 - clockLabel.Height - 50);
+            clockLabel.Font = new Font("Segoe UI", 30, FontStyle.Bold);
+            clockLabel.BackColor = Color.Transparent;
+            Controls.Add(clockLabel);
 
-            timeDate = new Label();
-            timeDate.AutoSize = false;
-            timeDate.Size = new Size(300, 30);
+            dateLabel = new Label();
+            dateLabel.AutoSize = false;
+            dateLabel.Size = new Size(300, 30);
             // The format is weekday, ordinal day, month and year. For example, a Monday the 2nd of
             // March reads "Monday 2nd March" followed by the year.
-            timeDate.Text = string.Format("{1:dddd} {0} {1:MMMM} {1:yyyy}", easyDay(), DateTime.Now);
-            timeDate.TextAlign = ContentAlignment.MiddleCenter;
-            timeDate.Location = new Point(Width / 2 - timeDate.Width / 2, Height / 2 + timeDate.Height / 2 * 2 - 75);
-            timeDate.Font = new Font("Segoe UI", 14, FontStyle.Regular);
-            timeDate.BackColor = Color.Transparent;
-            Controls.Add(timeDate);
+            dateLabel.Text = string.Format("{1:dddd} {0} {1:MMMM} {1:yyyy}", ordinalDay(), DateTime.Now);
+            dateLabel.TextAlign = ContentAlignment.MiddleCenter;
+            dateLabel.Location = new Point(Width / 2 - dateLabel.Width / 2, Height / 2 + dateLabel.Height - 75);
+            dateLabel.Font = new Font("Segoe UI", 14, FontStyle.Regular);
+            dateLabel.BackColor = Color.Transparent;
+            Controls.Add(dateLabel);
         }
 
         void buildSound()
@@ -431,12 +430,12 @@ namespace gamersDesktop
                 float cpuValue = cpuCounter.NextValue();
 
                 cpuStats.Text = Math.Round(cpuValue, 1).ToString("0.0") + "%";
-                ramStats.Text = Convert.ToString(Format()) + "%";
+                ramStats.Text = Convert.ToString(RamUsedPercent()) + "%";
 
                 cpuStats.ForeColor = Math.Round(cpuValue, 1) >= 80 ? baseColour : ForeColor;
-                // Format samples the counter again, so the colour threshold can use a slightly
-                // different reading from the text shown above.
-                ramStats.ForeColor = Format() >= 80 ? baseColour : ForeColor;
+                // RamUsedPercent samples the counter again, so the colour threshold can use a
+                // slightly different reading from the text shown above.
+                ramStats.ForeColor = RamUsedPercent() >= 80 ? baseColour : ForeColor;
             }));
         }
 
@@ -630,15 +629,13 @@ namespace gamersDesktop
                 metricDepth++;
             }
 
-            string toRet = space.ToString("0.00") + " " + metrics[metricDepth];
-
-            return toRet;
+            return space.ToString("0.00") + " " + metrics[metricDepth];
         }
 
         /// <summary>
         /// Days 11 to 13 fall through to the default and read "11th", "12th" and "13th".
         /// </summary>
-        string easyDay()
+        string ordinalDay()
         {
             switch (DateTime.Now.Day)
             {
@@ -657,12 +654,9 @@ namespace gamersDesktop
             }
         }
 
-        float Format()
+        float RamUsedPercent()
         {
-            float mod = -1;
-
-
-            float ramUSed = ramCounter.NextValue();
+            float ramAvailable = ramCounter.NextValue();
             float total = new ComputerInfo().TotalPhysicalMemory;
 
             // TotalPhysicalMemory is in bytes; dividing twice by 1024 puts it in megabytes to
@@ -671,12 +665,10 @@ namespace gamersDesktop
 
             // The counter reports available megabytes, so this is the percentage in use. Example:
             // 16384 MB total with 4096 MB available gives round(12288 / 16384 * 100) = 75.
-            mod = (float)Math.Round(((total - ramUSed) / total) * 100);
-
-            return mod;
+            return (float)Math.Round(((total - ramAvailable) / total) * 100);
         }
 
-        private void Form1_Load(object sender, EventArgs e)
+        private void Home_Load(object sender, EventArgs e)
         {
             HookManager.KeyDown += KeyboardHook_KeyDown;
             HookManager.KeyUp += KeyboardHook_KeyUp;
@@ -709,21 +701,21 @@ namespace gamersDesktop
                 }
                 Application.OpenForms["Home"].Invoke(new MethodInvoker(() =>
                 {
-                    dateTime.Visible = appSetting.ShowDateTime;
-                    timeDate.Visible = appSetting.ShowDateTime;
+                    clockLabel.Visible = appSetting.ShowDateTime;
+                    dateLabel.Visible = appSetting.ShowDateTime;
                     if (currentSecond != DateTime.Now.Second)
                     {
                         // Each tick this swaps between a text with a colon and one with a space,
                         // which makes the clock separator blink once per second.
-                        dateTime.Text = dateTime.Text.Contains(":") ? DateTime.Now.ToString("t").Replace(':', ' ') : DateTime.Now.ToString("t");
+                        clockLabel.Text = clockLabel.Text.Contains(":") ? DateTime.Now.ToString("t").Replace(':', ' ') : DateTime.Now.ToString("t");
                         currentSecond = DateTime.Now.Second;
                     }
                     // The date label is rewritten only when the formatted date changes, which
                     // happens once a day at midnight.
-                    if (currentDate != string.Format("{1:dddd} {0} {1:MMMM} {1:yyyy}", easyDay(), DateTime.Now))
+                    if (currentDate != string.Format("{1:dddd} {0} {1:MMMM} {1:yyyy}", ordinalDay(), DateTime.Now))
                     {
-                        timeDate.Text = string.Format("{1:dddd} {0} {1:MMMM} {1:yyyy}", easyDay(), DateTime.Now);
-                        currentDate = string.Format("{1:dddd} {0} {1:MMMM} {1:yyyy}", easyDay(), DateTime.Now);
+                        dateLabel.Text = string.Format("{1:dddd} {0} {1:MMMM} {1:yyyy}", ordinalDay(), DateTime.Now);
+                        currentDate = string.Format("{1:dddd} {0} {1:MMMM} {1:yyyy}", ordinalDay(), DateTime.Now);
                     }
                 }));
 
@@ -890,7 +882,7 @@ namespace gamersDesktop
             ShowInTaskbar = false;
             StartPosition = FormStartPosition.Manual;
             Text = "Home";
-            Load += Form1_Load;
+            Load += Home_Load;
             ResizeBegin += Home_ResizeBegin;
             ResumeLayout(false);
         }

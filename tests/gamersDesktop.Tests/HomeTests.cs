@@ -24,8 +24,8 @@ namespace gamersDesktop.Tests
         [Fact]
         public void ClockBlinksAndDateReadsWeekdayOrdinalMonthYearHiddenWhileOff()
         {
-            Label clock = Field<Label>(HomeForm, "dateTime");
-            Label date = Field<Label>(HomeForm, "timeDate");
+            Label clock = Field<Label>(HomeForm, "clockLabel");
+            Label date = Field<Label>(HomeForm, "dateLabel");
             WaitFor(() => clock.Text == DateTime.Now.ToString("t"), "the clock with its separator");
             WaitFor(() => clock.Text == DateTime.Now.ToString("t").Replace(':', ' '), "the separator to blink");
             Assert.Matches("^" + DateTime.Now.ToString("dddd") + @" \d{1,2}(st|nd|rd|th) " + DateTime.Now.ToString("MMMM yyyy") + "$", Ui(() => date.Text));
@@ -40,7 +40,7 @@ namespace gamersDesktop.Tests
         static string OrdinalDayOn(string date)
         {
             string exe = typeof(Home).Assembly.Location;
-            string expression = "print(typeof(gamersDesktop.Home).GetMethod(\"easyDay\", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)" +
+            string expression = "print(typeof(gamersDesktop.Home).GetMethod(\"ordinalDay\", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)" +
                 ".Invoke(System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(gamersDesktop.Home)), null));";
             var start = new ProcessStartInfo("faketime", "\"" + date + " 12:00:00\" csharp -r:\"" + exe + "\" -e '" + expression + "'")
             {

@@ -19,7 +19,7 @@ namespace gamersDesktop.Tests
         [Fact]
         public void ViewTogglesAreSavedForTheNextStartAndAppliedToHome()
         {
-            Label clock = Field<Label>(HomeForm, "dateTime");
+            Label clock = Field<Label>(HomeForm, "clockLabel");
             File.WriteAllText(PinFile, "Start|" + StartPin);
             Form settings = OpenSettings();
             try
