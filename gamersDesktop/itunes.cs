@@ -90,7 +90,7 @@ namespace gamersDesktop
                 {
                     string name = itu.CurrentTrack.Name;
 
-                    return string.IsNullOrEmpty(name) || string.IsNullOrWhiteSpace(name) ? "Unknown" : name;
+                    return string.IsNullOrWhiteSpace(name) ? "Unknown" : name;
 
                 }
             }
@@ -105,7 +105,7 @@ namespace gamersDesktop
         /// The album gets its " - " separator only when present, so an album with no artist yields
         /// " - Album".
         /// </summary>
-        public static string currentArtistAlbumn()
+        public static string currentArtistAlbum()
         {
             try
             {
@@ -119,8 +119,8 @@ namespace gamersDesktop
                     string artist = itu.CurrentTrack.Artist;
                     string album = itu.CurrentTrack.Album;
 
-                    string ar = (string.IsNullOrEmpty(artist) || string.IsNullOrWhiteSpace(artist) ? "" : artist);
-                    string al = (string.IsNullOrEmpty(album) || string.IsNullOrWhiteSpace(album) ? "" : " - " + album);
+                    string ar = (string.IsNullOrWhiteSpace(artist) ? "" : artist);
+                    string al = (string.IsNullOrWhiteSpace(album) ? "" : " - " + album);
 
                     return ar + al;
                 }
@@ -189,7 +189,7 @@ namespace gamersDesktop
         public static bool checkiTunes()
         {
             foreach (Process p in Process.GetProcesses()) {
-                if (!string.IsNullOrEmpty(p.ProcessName) || !string.IsNullOrWhiteSpace(p.ProcessName)) {
+                if (!string.IsNullOrEmpty(p.ProcessName)) {
                     if (p.ProcessName.Contains("iTunes") && p.ProcessName != "iTunesHelper") {
                         return true;
                     }
@@ -380,19 +380,15 @@ namespace gamersDesktop
                 h++;
             }
 
-            string readable = "";
-
             if (h != 0)
             {
-                readable = string.Format("{0:D2}:{1:D2}:{2:D2}", h, m, s);
+                return string.Format("{0:D2}:{1:D2}:{2:D2}", h, m, s);
             }
 
             else
             {
-                readable = string.Format("{0:D2}:{1:D2}", m, s);
+                return string.Format("{0:D2}:{1:D2}", m, s);
             }
-
-            return readable;
         }
 
         /// <summary>
@@ -420,7 +416,7 @@ namespace gamersDesktop
 
                     musicPanel.Controls["songName"].Text = currentSong();
 
-                    musicPanel.Controls["songArtist"].Text = currentArtistAlbumn();
+                    musicPanel.Controls["songArtist"].Text = currentArtistAlbum();
 
                     musicPanel.Controls["songTime"].Text = currentTime();
                     musicPanel.Controls["songDuration"].Text = currentDuration();
