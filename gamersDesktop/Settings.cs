@@ -31,7 +31,7 @@ namespace gamersDesktop
             Size = new Size(400, 400);
             // Any resize forces the Normal window state, which keeps the borderless form from
             // staying maximized or minimized.
-            Resize += Settings_ResizeBegin;
+            Resize += Settings_Resize;
 
             RightMostScreen();
             
@@ -311,7 +311,7 @@ namespace gamersDesktop
                 // space, which the Substring below drops. For "(2) 1920x1080" this gives
                 // MoniorCount 2 and MonitorSize 1920 by 1080.
                 string bounds = clickedItem.Split(')')[1];
-                string size = bounds.Substring(1, clickedItem.Split(')')[1].Length - 1);
+                string size = bounds.Substring(1);
 
                 Properties.Settings.Default.MoniorCount = int.Parse(clickedItem.Split(')')[0].Replace("(", ""));
                 Properties.Settings.Default.MonitorSize = new Size(int.Parse(size.Split('x')[0]), int.Parse(size.Split('x')[1]));
@@ -517,7 +517,7 @@ namespace gamersDesktop
                         string name = pinnedItem.Split('|')[0];
                         string location = pinnedItem.Split('|')[1];
 
-                        lstBox.Items.Add((name)).SubItems.AddRange(new string[] { location });
+                        lstBox.Items.Add(name).SubItems.AddRange(new string[] { location });
                     }
                 }
             }
@@ -588,25 +588,25 @@ namespace gamersDesktop
                         case "pinToggle":
                             // Any position other than Off counts as shown. Only the pin toggle
                             // causes an immediate refresh of the Home icons.
-                            appSetting.ShowPinned = (tb.Position != toggleButton.OnOff.Off) ? true : false;
+                            appSetting.ShowPinned = tb.Position != toggleButton.OnOff.Off;
                             UpdatePinned();
 
                             break;
 
                         case "resToggle":
-                            appSetting.ShowResources = (tb.Position != toggleButton.OnOff.Off) ? true : false;
+                            appSetting.ShowResources = tb.Position != toggleButton.OnOff.Off;
                             break;
 
                         case "driveToggle":
-                            appSetting.ShowDrives = (tb.Position != toggleButton.OnOff.Off) ? true : false;
+                            appSetting.ShowDrives = tb.Position != toggleButton.OnOff.Off;
                             break;
 
                         case "musicToggle":
-                            appSetting.ShowMusic = (tb.Position != toggleButton.OnOff.Off) ? true : false;
+                            appSetting.ShowMusic = tb.Position != toggleButton.OnOff.Off;
                             break;
 
                         case "dateToggle":
-                            appSetting.ShowDateTime = (tb.Position != toggleButton.OnOff.Off) ? true : false;
+                            appSetting.ShowDateTime = tb.Position != toggleButton.OnOff.Off;
                             break;
                     }
                 }
@@ -695,13 +695,13 @@ namespace gamersDesktop
 
                 }
 
-                int ly = 10;
-                int dx = 10;
+                int startY = 10;
+                int startX = 10;
 
-                foreach (string i in pinnedLines)
+                foreach (string pinnedLine in pinnedLines)
                 {
 
-                    string path = i.Split('|')[1];
+                    string path = pinnedLine.Split('|')[1];
                     // The result is used as [0], the path to launch, and [1], the icon source. An
                     // ".ico" source is loaded as an icon, and any other source goes to
                     // GetBigImage, which falls back to the launch path when the source is null.
@@ -709,12 +709,12 @@ namespace gamersDesktop
 
 
                     path = retInfo[0];
-                    string p = retInfo[1];
+                    string iconPath = retInfo[1];
 
 
                     Panel pinnedPanel = new Panel();
                     pinnedPanel.Size = new System.Drawing.Size(50, 50);
-                    pinnedPanel.Location = new Point(dx, ly);
+                    pinnedPanel.Location = new Point(startX, startY);
                     pinnedPanel.BackColor = Color.Transparent;
                     pinnedPanel.BackgroundImage = Properties.Resources.curveBox;
                     pinnedPanel.BackgroundImageLayout = ImageLayout.Stretch;
@@ -729,37 +729,37 @@ namespace gamersDesktop
 
                     home.Controls.Add(pinnedPanel);
 
-                    PictureBox pinSP = new PictureBox
+                    PictureBox pinIcon = new PictureBox
                     {
                         Size = new System.Drawing.Size(50, 50),
                         Location = new Point(0, 0),
 
-                        BackgroundImage = (Path.GetExtension(p) == ".ico") ? Icon.ExtractAssociatedIcon(p).ToBitmap() : Win32.GetBigImage(((p != null) ? p : path), new System.Drawing.Size(32, 32)),
+                        BackgroundImage = (Path.GetExtension(iconPath) == ".ico") ? Icon.ExtractAssociatedIcon(iconPath).ToBitmap() : Win32.GetBigImage(iconPath ?? path, new System.Drawing.Size(32, 32)),
                         BackgroundImageLayout = ImageLayout.Center
 
                     };
 
-                    pinSP.MouseClick += new MouseEventHandler((sender, e) =>
+                    pinIcon.MouseClick += new MouseEventHandler((sender, e) =>
                     {
                         Process.Start(path);
                     });
                     // The panel's first child is named with the full "name|path" line, and
                     // UpdatePinned compares that name with the file lines to decide which panels
                     // to drop.
-                    pinSP.Name = i;
+                    pinIcon.Name = pinnedLine;
 
-                    pinnedPanel.Controls.Add(pinSP);
+                    pinnedPanel.Controls.Add(pinIcon);
                     // Icons fill a column from top to bottom in steps of 60 pixels (50 high plus a
                     // 10 gap) and then start a new column 60 pixels to the right. The test uses
                     // the height of Home, less 100 pixels, as Home does.
-                    if (ly + pinnedPanel.Height * 2 >= home.Height - 100)
+                    if (startY + pinnedPanel.Height * 2 >= home.Height - 100)
                     {
-                        ly = 10;
-                        dx += pinnedPanel.Width + 10;
+                        startY = 10;
+                        startX += pinnedPanel.Width + 10;
                     }
                     else
                     {
-                        ly += pinnedPanel.Height + 10;
+                        startY += pinnedPanel.Height + 10;
                     }
 
                 pinnedPanel.Visible = appSetting.ShowPinned;
@@ -824,7 +824,7 @@ namespace gamersDesktop
             Location = new System.Drawing.Point(rightmost.Bounds.Left + (rightmost.Bounds.Width / 2) - (Width / 2), rightmost.Bounds.Top + (rightmost.Bounds.Height / 2) - (Height / 2));
         }
 
-        private void Settings_ResizeBegin(object sender, EventArgs e)
+        private void Settings_Resize(object sender, EventArgs e)
         {
             this.WindowState = FormWindowState.Normal;
         }
@@ -837,7 +837,7 @@ namespace gamersDesktop
             this.AutoScaleMode = AutoScaleMode.Font;
             this.BackColor = Color.FromArgb(30, 30, 30);
             this.ClientSize = new System.Drawing.Size(389, 331);
-            this.Font = new System.Drawing.Font("Microsoft Sans Serif", 10F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.Font = new System.Drawing.Font("Microsoft Sans Serif", 10F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 0);
             this.ForeColor = Color.FromArgb(238, 238, 238);
             this.FormBorderStyle = FormBorderStyle.None;
             this.Margin = new Padding(4, 4, 4, 4);
