@@ -27,7 +27,7 @@ namespace ToggleButton
         Color buttonColor = Color.Red;
         Color backColor = Color.Black;
         Color highlightColor = Color.Black;
-        OnOff OnToStart = OnOff.Off;
+        OnOff position = OnOff.Off;
         Size buttonSize = new Size(20, 26);
         int animLength = 0;
 
@@ -74,9 +74,8 @@ namespace ToggleButton
             offLabel.Text = "OFF";
             offLabel.AutoSize = false;
             offLabel.Size = new Size(35, this.Height);
-            // The single-int Point constructor puts x in the low 16 bits and y in the high 16
-            // bits, so y is 0 here. With width 150 the label starts at x = 115.
-            offLabel.Location = new Point(this.Width - offLabel.Width);
+            // With width 150 the label starts at x = 115.
+            offLabel.Location = new Point(this.Width - offLabel.Width, 0);
             offLabel.TextAlign = ContentAlignment.MiddleCenter;
             this.Controls.Add(offLabel);
             #endregion
@@ -111,7 +110,7 @@ namespace ToggleButton
             // runs to the right end. With an 80-pixel track and a 20-pixel knob, On gives 80 - 10
             // - 10 = 60.
             back.Size = new Size(Position == OnOff.Off ? button.Width / 2 : switchPanel.Width - 10 - button.Width / 2, button.Height);
-            back.Location = new Point(Position == OnOff.Off ? button.Location.X + (button.Width / 2) : button.Location.X + button.Width/2, button.Location.Y);
+            back.Location = new Point(button.Location.X + button.Width / 2, button.Location.Y);
             switchPanel.Controls.Add(back);
             #endregion
 
@@ -225,7 +224,7 @@ namespace ToggleButton
             // Integer division runs first, then division by 100 and rounding. For an 80-pixel
             // track and AnimationLength 1, that is 80 / 1 = 80, then 0.8, which rounds to 1 pixel
             // per tick. The step is at least 1 pixel, so the knob always arrives.
-            int steps = Math.Max(1, (int)Math.Round(switchPanel.Width / animLength / 100d, 0, MidpointRounding.AwayFromZero));
+            int step = Math.Max(1, (int)Math.Round(switchPanel.Width / animLength / 100d, 0, MidpointRounding.AwayFromZero));
             try
             {
                 Form baseForm = Application.OpenForms[0];
@@ -244,9 +243,9 @@ namespace ToggleButton
                         if (button.Location.X > 5)
                         {
                             // The knob is clamped so it never passes the 5-pixel left inset.
-                            button.Location = new Point(button.Location.X - steps > 5 ? button.Location.X - steps : 5, button.Location.Y);
-                            back.Size = new Size(back.Width + steps, back.Height);
-                            back.Location = new Point(back.Location.X - steps, back.Location.Y);
+                            button.Location = new Point(button.Location.X - step > 5 ? button.Location.X - step : 5, button.Location.Y);
+                            back.Size = new Size(back.Width + step, back.Height);
+                            back.Location = new Point(back.Location.X - step, back.Location.Y);
                             return;
                         } 
                     }
@@ -254,13 +253,13 @@ namespace ToggleButton
                     {
                         if (button.Location.X < switchPanel.Width - button.Width - 5)
                         {
-                            button.Location = new Point(button.Location.X + steps < switchPanel.Width - button.Width - 5 ? button.Location.X + steps : switchPanel.Width - button.Width - 5, button.Location.Y);
+                            button.Location = new Point(button.Location.X + step < switchPanel.Width - button.Width - 5 ? button.Location.X + step : switchPanel.Width - button.Width - 5, button.Location.Y);
                             // Once the knob reaches the right end, the track shrinks to half the
                             // knob width, as in the Off layout.
-                            back.Size = new Size(button.Location.X < switchPanel.Width - button.Width - 5 ? back.Width - steps : button.Width / 2, back.Height);
+                            back.Size = new Size(button.Location.X < switchPanel.Width - button.Width - 5 ? back.Width - step : button.Width / 2, back.Height);
                             // When the knob arrives, the track snaps to start at the knob's centre
                             // instead of stepping.
-                            back.Location = new Point(button.Location.X == switchPanel.Width - button.Width - 5 ? button.Location.X + button.Width / 2 : back.Location.X + steps, back.Location.Y);
+                            back.Location = new Point(button.Location.X == switchPanel.Width - button.Width - 5 ? button.Location.X + button.Width / 2 : back.Location.X + step, back.Location.Y);
                             return;
                         }
                     }
@@ -294,10 +293,10 @@ namespace ToggleButton
         [Description("Default value the toggle button will start with.")]
         public OnOff Position
         {
-            get { return OnToStart; }
+            get { return position; }
             set
             {
-                OnToStart = value;
+                position = value;
                 UpdateButtonPosition();
             }
         }
